@@ -1,0 +1,40 @@
+using UnityEngine;
+using Unity.MLAgents;
+
+
+public class CitySettings : MonoBehaviour
+{
+    [HideInInspector]
+    public GameObject[] agents;
+    [HideInInspector]
+    public CityArea[] listArea;
+
+    public void Awake()
+    {
+        // Every environment reset rebuilds all areas from scratch.
+        Academy.Instance.OnEnvironmentReset += EnvironmentReset;
+    }
+
+    private void EnvironmentReset()
+    {
+        var buildings = GameObject.FindGameObjectsWithTag("building");
+        // Destroy is deferred to the end of the frame, so old buildings still exist and can be
+        // found by tag until then.
+        ClearObjects(buildings);
+
+        agents = GameObject.FindGameObjectsWithTag("agent");
+        listArea = FindObjectsOfType<CityArea>();
+        foreach (CityArea area in listArea)
+        {
+            area.ResetCityArea(agents);
+        }
+    }
+
+    private void ClearObjects(GameObject[] objects)
+    {
+        foreach (var building in objects)
+        {
+            Destroy(building);
+        }
+    }
+}
