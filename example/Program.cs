@@ -57,7 +57,7 @@ public static class Program
         building.tag = "building";
         building.AddComponent<Renderer>().material = new Material();
         // A prefab is an asset, kept out of the scene.
-        GameObject.Destroy(building);
+        GameObject.DestroyImmediate(building);
 
         var areaObject = new GameObject("CityArea");
         areaObject.transform.position = position;

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Unity.MLAgents;
 using Unity.MLAgents.Sensors;
@@ -54,14 +55,15 @@ public class CityAgent : Agent
             sensor.AddObservation(this.transform.rotation.eulerAngles);
             Debug.Log("agent rotation" + this.transform.rotation.eulerAngles);
 
-            // hull observations
-            listBuilding = GameObject.FindGameObjectsWithTag("building");
+            // hull observations: the first 9 buildings inside this area's square
+            listBuilding = GameObject.FindGameObjectsWithTag("building").Where(building =>
+                Mathf.Abs(building.transform.position.x - m_CityArea.transform.position.x) <= area.range
+                && Mathf.Abs(building.transform.position.z - m_CityArea.transform.position.z) <= area.range).Take(9).ToArray();
 
             Debug.Log("numBuilding" + listBuilding.Length);
 
             var buildingInd = 0;
-            // Buildings are found by tag across the whole scene, not only this area, and their
-            // order follows the search result, so slot order is not stable between steps.
+            // Slot order follows the search result, so it is not stable between steps.
             foreach (GameObject building in listBuilding)
             {
                 // Hull Position Observation
@@ -70,8 +72,7 @@ public class CityAgent : Agent
                 buildingInd++;
             }
 
-            // Pads to 9 slots so the vector size stays fixed; with more than 9 buildings the
-            // observation grows past that size.
+            // Pads to 9 slots so the vector size stays fixed.
             while (buildingInd < 9) {
                 sensor.AddObservation(new Vector3(0, 0, 0));
                 buildingInd++;

@@ -50,9 +50,9 @@ public class CityArea : MonoBehaviour
             // temp_scaleX / 2 is integer division, so for 17 the margin uses 8 rather than 8.5.
             float temp_x = UnityEngine.Random.Range(-range + temp_scaleX / 2 + 1, range - temp_scaleX / 2 - 1) + transform.position.x;
             float temp_z = UnityEngine.Random.Range(-range + temp_scaleZ / 2 + 1, range - temp_scaleZ / 2 - 1) + transform.position.z;
-            // Clearance is checked only against the first agent found; this throws if no object is
-            // tagged "agent".
-            agent = agents[0];
+            // Clearance is checked only against the first agent of this area; with none, agent is
+            // null and this throws.
+            agent = System.Array.Find(agents, each => each.transform.parent == transform);
 
             // Starting distance at 0 forces at least one sample inside the loop, so the position
             // drawn just above is always replaced.
@@ -72,9 +72,8 @@ public class CityArea : MonoBehaviour
             }
 
 
-            // Placing the centre at half the height puts the base at y=0; temp_height / 2 is
-            // integer division.
-            Vector3 temp_position = new Vector3(temp_x, temp_height / 2, temp_z);
+            // Placing the centre at half the height puts the base at y=0.
+            Vector3 temp_position = new Vector3(temp_x, temp_height / 2f, temp_z);
 
 
             var new_building = Instantiate(building, temp_position, Quaternion.identity);

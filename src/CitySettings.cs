@@ -18,8 +18,7 @@ public class CitySettings : MonoBehaviour
     private void EnvironmentReset()
     {
         var buildings = GameObject.FindGameObjectsWithTag("building");
-        // Destroy is deferred to the end of the frame, so old buildings still exist and can be
-        // found by tag until then.
+        // Destroyed at once, so the new buildings and episodes of this frame don't find them by tag.
         ClearObjects(buildings);
 
         agents = GameObject.FindGameObjectsWithTag("agent");
@@ -34,7 +33,7 @@ public class CitySettings : MonoBehaviour
     {
         foreach (var building in objects)
         {
-            Destroy(building);
+            DestroyImmediate(building);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace UnityEngine
             return clone;
         }
 
-        public static void Destroy(Object obj)
+        public static void DestroyImmediate(Object obj)
         {
             scene.Remove(obj as GameObject);
         }
@@ -325,6 +325,11 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)System.Math.PI;
+
+        public static float Abs(float f)
+        {
+            return System.Math.Abs(f);
+        }
 
         public static float Sin(float f)
         {

@@ -93,9 +93,15 @@ public class CityTests
     [Fact]
     public void ObservationsHoldTheAgentAndNineSlotsOfBuildings()
     {
+        var area = agent.m_CityArea.GetComponent<CityArea>();
+        area.range = 2 * Range;
+        area.minNumBuilding = 10;
+        area.maxNumBuilding = 11;
+        Program.AddArea(new Vector3(-100, 0, -100));
         Academy.Instance.EnvironmentStep();
 
-        var buildings = GameObject.FindGameObjectsWithTag("building");
+        var buildings = GameObject.FindGameObjectsWithTag("building").Where(building => building.transform.position.x > 0);
+        Assert.Equal(10, buildings.Count());
         var expected = new List<Vector3> { agent.transform.position, agent.transform.rotation.eulerAngles };
         expected.AddRange(NineSlots(buildings.Select(building => building.transform.position)));
         expected.AddRange(NineSlots(buildings.Select(building => building.transform.localScale)));
