@@ -74,7 +74,7 @@ public class CityAgent : Agent
 
             // Pads to 9 slots so the vector size stays fixed.
             while (buildingInd < 9) {
-                sensor.AddObservation(new Vector3(0, 0, 0));
+                sensor.AddObservation(Vector3.zero);
                 buildingInd++;
             }
 
@@ -89,7 +89,7 @@ public class CityAgent : Agent
             }
             while (buildingInd < 9)
             {
-                sensor.AddObservation(new Vector3(0, 0, 0));
+                sensor.AddObservation(Vector3.zero);
                 buildingInd++;
             }
 
@@ -105,7 +105,7 @@ public class CityAgent : Agent
             }
             while (buildingInd < 9)
             {
-                sensor.AddObservation(new Vector3(0, 0, 0));
+                sensor.AddObservation(Vector3.zero);
                 buildingInd++;
             }
 
@@ -180,15 +180,14 @@ public class CityAgent : Agent
                 break;
         }
 
-        var agentRotation = this.transform.rotation.eulerAngles; // player_agent Rotation
         // Rotating about a zero axis when no turn is chosen leaves the orientation unchanged.
         this.transform.Rotate(leftAxis, 0.02f * turnSpeed);
 
-        agentRotation = this.transform.rotation.eulerAngles; // player_agent Rotation
+        var agentRotation = this.transform.rotation.eulerAngles; // player_agent Rotation
         // Converts yaw to a heading measured from +Z: yaw 0 gives cos(90°)=0, sin(90°)=1, so the
         // agent moves along +Z by moveSpeed; yaw 90 moves along +X.
-        AgentpositionX = AgentpositionX + Mathf.Cos(((float)(90 - (agentRotation[1]))) / 180 * Mathf.PI) * forwardAxis;
-        AgentpositionZ = AgentpositionZ + Mathf.Sin(((float)(90 - (agentRotation[1]))) / 180 * Mathf.PI) * forwardAxis;
+        AgentpositionX = AgentpositionX + Mathf.Cos((90 - agentRotation[1]) / 180 * Mathf.PI) * forwardAxis;
+        AgentpositionZ = AgentpositionZ + Mathf.Sin((90 - agentRotation[1]) / 180 * Mathf.PI) * forwardAxis;
 
         // Clamp keeps the agent inside the area square even if the step would leave it.
         if (AgentpositionX < (-area.range + m_CityArea.transform.position.x))
