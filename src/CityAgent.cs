@@ -214,7 +214,7 @@ public class CityAgent : Agent
 
         float[] distance_arr = new float[listBuilding.Length];
 
-        var num_agent = 0;
+        var buildingInd = 0;
         float xx = 0.0f;
         float zz = 0.0f;
 
@@ -234,8 +234,8 @@ public class CityAgent : Agent
             float localzz = Mathf.Pow(building_each.transform.localScale.z / 2, 2);
             float radius = Mathf.Sqrt(localxx + localzz);
 
-            distance_arr[num_agent] = Mathf.Sqrt(tempX + tempZ) - radius;
-            num_agent++;
+            distance_arr[buildingInd] = Mathf.Sqrt(tempX + tempZ) - radius;
+            buildingInd++;
         }
 
         // Resamples until every building is at least 5 units clear; with no buildings the first
@@ -246,7 +246,7 @@ public class CityAgent : Agent
             zz = Random.Range(-area.range + 15f, area.range - 15f) + area.transform.position.z;
 
 
-            num_agent = 0;
+            buildingInd = 0;
             foreach (GameObject building_each in listBuilding)
             {
                 float tempX = Mathf.Pow(building_each.transform.position.x - xx, 2);
@@ -255,8 +255,8 @@ public class CityAgent : Agent
                 float localzz = Mathf.Pow(building_each.transform.localScale.z / 2, 2);
                 float radius = Mathf.Sqrt(localxx + localzz);
 
-                distance_arr[num_agent] = Mathf.Sqrt(tempX + tempZ) - radius;
-                num_agent++;
+                distance_arr[buildingInd] = Mathf.Sqrt(tempX + tempZ) - radius;
+                buildingInd++;
             }
         }
 

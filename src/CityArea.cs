@@ -37,7 +37,6 @@ public class CityArea : MonoBehaviour
 
         // Learning Agent 찾기.
         agents = GameObject.FindGameObjectsWithTag("agent");
-        int numAgent = agents.Length;
 
 
         for (int i = 0; i < numBuilding; i++)
